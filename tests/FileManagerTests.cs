@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Lightning.Tests
 {
-    // 각 테스트는 새 임시 폴더에서 파일을 만들고 끝나면 지웁니다.
+    // 각 테스트는 새 임시 폴더(프로그램 폴더를 읽는 테스트는 프로그램 폴더)에 파일을 만들고 끝나면 지웁니다.
     public class FileManagerTests : IDisposable
     {
         private string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
