@@ -19,11 +19,11 @@ namespace Lightning
             try
             {
                 XmlSerializer XmlFormat = new XmlSerializer(typeof(FileInfos));
-                TextReader reader = new StreamReader(xmlFilePath);
-
-                // The "as" cast yields null if the root is not a FileInfos.
-                liFiles = XmlFormat.Deserialize(reader) as FileInfos;
-                reader.Close();
+                using (TextReader reader = new StreamReader(xmlFilePath))
+                {
+                    // The "as" cast yields null if the root is not a FileInfos.
+                    liFiles = XmlFormat.Deserialize(reader) as FileInfos;
+                }
             }
             catch(System.Exception e)
             {
@@ -309,9 +309,10 @@ namespace Lightning
 
         /// <summary>
         /// Version numbers win over LastWriteTime only when both sides have one and both contain a
-        /// '.'; otherwise the write times decide. Each '.'-separated part is parsed as an int, so a
-        /// part such as "1 (build)" makes Convert.ToInt32 throw. Only the shared leading parts are
-        /// compared: "1.2" and "1.2.5" compare equal.
+        /// '.'; otherwise the write times decide. A build tag after the number, as in
+        /// "6.1.7601.17514 (win7sp1_rtm.101119-1850)", is left out, and each '.'-separated part is
+        /// parsed as an int. When the shared leading parts match, more parts win: "1.2.5" is newer
+        /// than "1.2".
         /// </summary>
         public int CompareTo(FileInfo other)
         {
@@ -326,8 +327,8 @@ namespace Lightning
                 return LastWriteTime.CompareTo(other.LastWriteTime);
             }
 
-            string[] arrstrsource = Version.Split('.');
-            string[] arrstrother = other.Version.Split('.');
+            string[] arrstrsource = Version.Split(' ', '(')[0].Split('.');
+            string[] arrstrother = other.Version.Split(' ', '(')[0].Split('.');
 
             int numbersource = 0;
             int numberother = 0;
@@ -340,9 +341,8 @@ namespace Lightning
                     return numbersource.CompareTo(numberother);
             }
 
-            // Reached only when every shared part matched, so this returns 0 (both values are from
-            // the last equal part).
-            return numbersource.CompareTo(numberother);
+            // Every shared part matched, so the version with more parts is the newer one.
+            return arrstrsource.Length.CompareTo(arrstrother.Length);
         }
 
         #endregion

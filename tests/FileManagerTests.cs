@@ -146,6 +146,7 @@ namespace Lightning.Tests
             Assert.True(Info("a", 0, early, "1.10").CompareTo(Info("a", 0, late, "1.9")) > 0);
             Assert.True(Info("a", 0, late, null).CompareTo(Info("a", 0, early, "2.0")) > 0);
             Assert.True(Info("a", 0, early, "3").CompareTo(Info("a", 0, late, "1.0")) < 0);
+            Assert.True(Info("a", 0, late, "6.1.7601.17514 (win7sp1_rtm.101119-1850)").CompareTo(Info("a", 0, early, "6.1.7601.17515 (win7sp1_rtm.101119-1850)")) < 0);
         }
     }
 }
