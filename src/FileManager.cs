@@ -175,12 +175,12 @@ namespace Lightning
         public static FileInfos GetUpdateFileLists(FileInfos serverInfos, FileInfos localInfos)
         {
             FileInfos updateInfos = new FileInfos();
-            bool Exist = false;
+            bool NeedUpdate = false;
             foreach (FileInfo serverFI in serverInfos.Infos)
             {
                 // Starts as "needs update"; it stays true when no local file has the same name, so
                 // missing files are downloaded.
-                Exist = true;
+                NeedUpdate = true;
                 foreach (FileInfo localFI in localInfos.Infos)
                 {
                     // Matching is by bare file name, so files with the same name in different
@@ -194,13 +194,13 @@ namespace Lightning
                         }
                         else
                         {
-                            Exist = false;
+                            NeedUpdate = false;
                             break;
                         }
                     }
                 }
 
-                if (Exist)
+                if (NeedUpdate)
                 {
                     updateInfos.Infos.Add(serverFI);
                 }
